@@ -989,26 +989,25 @@ namespace 摸鱼神器
                     }
                 }
             });
-            thread.IsBackground = true;
-            thread.Start();
             strs = new List<List<string>>();
-            // ForOk is a static event, and this handler is added on every call without being
-            // removed. Pages from every earlier listing still in progress also land in this call's
-            // strs, so callers must not rely on strs holding only the current text.
+            // ForOk is a static event that every listing's paging thread raises, so this handler,
+            // in place before the thread starts, keeps only the pages of its own thread.
             ForOk += (x, y) =>
               {
-
+                  if (Thread.CurrentThread != thread) return;
+                  lock (strs)
                   strs.Add((x as List<string>));
-
               };
+            thread.IsBackground = true;
+            thread.Start();
             // Blocks only until the paging thread has produced page number `page` or has finished.
             // This lets a saved page position be shown without waiting for the whole text to be
-            // split into pages. strs and ForOk are written from the background thread and read
-            // here.
+            // split into pages. Pages are added and read under the lock on strs.
             while (strs.Count <= page && thread.IsAlive) { }
             if (strs.Count > 0)
             {
                 Console.Clear();
+                lock (strs)
                 Console.WriteLine(string.Join("\r\n", strs[page]));
                 Console.WriteLine();
                 Console.WriteLine(tips.Replace("now", (page + 1).ToString()).Replace("max", strs.Count.ToString()));
@@ -1030,6 +1029,7 @@ namespace 摸鱼神器
                     SaveConfig();
 
                     var key = Console.ReadKey(true).Key;
+                    lock (strs)
                     switch (key)
                     {
 
