@@ -693,6 +693,7 @@ namespace 摸鱼神器
                             nowChapterTitle = title,
                             nowChapterUri = url,
                             maxChapterTitle = n.chapters.LastOrDefault().name,
+                            sourceIndex = books.IndexOf(source),
                             local = false,
                             uri = n.uri,
                             name = n.name,
