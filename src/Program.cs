@@ -475,7 +475,7 @@ namespace 摸鱼神器
                                     while (ts.Where(x => x.IsAlive).Count() > 3) { }
                                     Thread t = new Thread(() =>
                                     {
-                                        novels.Add(n);
+                                        lock (novels) novels.Add(n);
                                     });
                                     t.IsBackground = true;
                                     t.Start();
@@ -484,6 +484,7 @@ namespace 摸鱼神器
                                 while (ts.Where(x => x.IsAlive).Count() > 0) { }
                                 Console.WriteLine();
                                 Console.WriteLine("书源:" + item.name + "搜索完毕,耗时:" + sw.ElapsedMilliseconds + "ms");
+                                lock (dics)
                                 for (int i = 0; i < novels.Count; i++)
                                 {
                                     dics.Add((http, item, novels[i]));
