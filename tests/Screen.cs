@@ -28,12 +28,25 @@ namespace 摸鱼神器.Tests
             File.Copy(exe, dir + "摸鱼神器.exe");
             if (config != null) File.WriteAllText(dir + "userConfig.json", config);
             if (staleMoyu) File.WriteAllText(dir + "moyu.exe", "旧的副本");
-            Tmux("new-session -d -s " + name + " -x 100 -y 30 \"cd " + dir + " && LANG=C.UTF-8 DISPLAY=:99 mono 摸鱼神器.exe; echo 程序已退出; sleep 600\"");
+            Tmux("new-session -d -s " + name + " -x 100 -y 30 \"cd " + dir + " && LANG=C.UTF-8 DISPLAY=:99 MONO_THREADS_SUSPEND=preemptive mono 摸鱼神器.exe; echo 程序已退出; sleep 600\"");
         }
 
         public string exe => dir + "摸鱼神器.exe";
 
-        public string config => File.ReadAllText(dir + "userConfig.json");
+        /// <summary>The saved config; the program rewrites it on every key, so a read cut short is read again.</summary>
+        public string config
+        {
+            get
+            {
+                var text = File.ReadAllText(dir + "userConfig.json");
+                for (int i = 0; i < 50 && !text.EndsWith("}"); i++)
+                {
+                    Thread.Sleep(100);
+                    text = File.ReadAllText(dir + "userConfig.json");
+                }
+                return text;
+            }
+        }
 
         /// <summary>Types text literally; ends with Enter when asked.</summary>
         public void Type(string text, bool enter = false)
