@@ -38,12 +38,9 @@ namespace 摸鱼神器.Tests
         {
             get
             {
-                var text = File.ReadAllText(dir + "userConfig.json");
-                for (int i = 0; i < 50 && !text.EndsWith("}"); i++)
-                {
+                string text;
+                for (int i = 0; !(text = File.ReadAllText(dir + "userConfig.json")).EndsWith("}") && i < 50; i++)
                     Thread.Sleep(100);
-                    text = File.ReadAllText(dir + "userConfig.json");
-                }
                 return text;
             }
         }
