@@ -97,11 +97,10 @@ namespace 摸鱼神器
             httpResponseMessage = task.Result;
             var stask = task.Result.Content.ReadAsStreamAsync();
             stask.Wait();
-            // Gzip bodies are decoded with the header charset only; a gzip reply without a charset
-            // fails here instead of falling back to a meta tag or UTF-8.
+            // Gzip bodies are decoded with the header charset, else as UTF-8; no meta tag is read.
             if (SysExt.IsGzip(stask.Result))
             {
-                return SysExt.DecompressGzip(stask.Result, Encoding.GetEncoding(task.Result.Content.Headers.ContentType.CharSet));
+                return SysExt.DecompressGzip(stask.Result, Encoding.GetEncoding(task.Result.Content.Headers.ContentType.CharSet ?? "utf-8"));
             }
             else
             {
@@ -122,13 +121,14 @@ namespace 摸鱼神器
                         {
                             var content = Regex.Match(str, "<meta.*?http-equiv=\"Content-Type\".*?content=\"(.*?)\"").Groups[1].Value;
                             var cc = Regex.Match(content, "charset\\=([^\\s]+)").Groups[1].Value.Trim();
-                            // An empty or unknown charset here makes the lookup throw instead of
-                            // falling back to UTF-8.
-                            ec = Encoding.GetEncoding(cc);
+                            // A tag without a charset falls back to UTF-8; an unknown charset
+                            // makes the lookup throw.
+                            ec = cc == "" ? Encoding.UTF8 : Encoding.GetEncoding(cc);
                         }
                         else if (Regex.IsMatch(str, "<meta.*?content=\"(.*?)\".*?http-equiv=\"Content-Type\""))
                         {
-                            ec = Encoding.GetEncoding(Regex.Match(Regex.Match(str, "<meta.*?content=\"(.*?)\".*?http-equiv=\"Content-Type\"").Groups[1].Value, "charset\\=([^\\s]+)").Groups[1].Value);
+                            var cc = Regex.Match(Regex.Match(str, "<meta.*?content=\"(.*?)\".*?http-equiv=\"Content-Type\"").Groups[1].Value, "charset\\=([^\\s]+)").Groups[1].Value;
+                            ec = cc == "" ? Encoding.UTF8 : Encoding.GetEncoding(cc);
             
                         }
                         else { ec = Encoding.UTF8; }
@@ -171,15 +171,15 @@ namespace 摸鱼神器
             stask.Wait();
             if (SysExt.IsGzip(stask.Result))
             {
-                return SysExt.DecompressGzip(stask.Result, Encoding.GetEncoding(task.Result.Content.Headers.ContentType.CharSet));
+                return SysExt.DecompressGzip(stask.Result, Encoding.GetEncoding(task.Result.Content.Headers.ContentType.CharSet ?? "utf-8"));
             }
             else
             {
                 var arraytask = task.Result.Content.ReadAsByteArrayAsync();
                 arraytask.Wait();
-                // Unlike GetString there is no meta-tag or UTF-8 fallback, so a reply without a
-                // charset header fails here.
-                return Encoding.GetEncoding(task.Result.Content.Headers.ContentType.CharSet).GetString(arraytask.Result);
+                // Unlike GetString there is no meta-tag fallback: a reply without a charset header
+                // is read as UTF-8.
+                return Encoding.GetEncoding(task.Result.Content.Headers.ContentType.CharSet ?? "utf-8").GetString(arraytask.Result);
             }
         }
 

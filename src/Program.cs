@@ -874,9 +874,9 @@ namespace 摸鱼神器
                     faceindex = faceindex + l;
                     continue;
                 }
-                else if ((faceindex + l) >= index)
+                else if (faceindex >= index)
                 {
-                    if (count > getStrLength(returnStr))
+                    if (faceindex < index + count)
                     {
                         faceindex = faceindex + l;
                         returnStr = returnStr + item.ToString();
@@ -926,6 +926,8 @@ namespace 摸鱼神器
             List<string> newv = new List<string>();
             int maxHeight = Console.WindowHeight;
             int sub = 3;
+            // A numbered page holds no more lines than there are keys, however tall the window.
+            if (xh) maxHeight = Math.Min(maxHeight, args.Length + sub);
             List<List<string>> strs = new List<List<string>>();
             
             var options = new List<KeyValuePair<string, string>>();
@@ -1004,10 +1006,12 @@ namespace 摸鱼神器
             thread.Start();
             // Blocks only until the paging thread has produced page number `page` or has finished.
             // This lets a saved page position be shown without waiting for the whole text to be
-            // split into pages. Pages are added and read under the lock on strs.
+            // split into pages. Pages are added and read under the lock on strs. A page saved in a
+            // smaller window can lie past the last page here; the last page is shown then.
             while (strs.Count <= page && thread.IsAlive) { }
             if (strs.Count > 0)
             {
+                if (page >= strs.Count) page = strs.Count - 1;
                 Console.Clear();
                 lock (strs)
                 Console.WriteLine(string.Join("\r\n", strs[page]));
@@ -1088,8 +1092,8 @@ namespace 摸鱼神器
                         default:
                             // The boss key is compared by ConsoleKey name, the same form Setlbj
                             // stores. Pressed once, it saves the title and shows a fake cleanup
-                            // screen. Pressed again, it clears uselbj and redraws the same text at
-                            // the same page. While uselbj is set, Home and the arrow keys are
+                            // screen. Pressed again, it clears uselbj, puts the title back and
+                            // redraws the same text at the same page. While uselbj is set, Home and the arrow keys are
                             // ignored.
                             if (key.ToString()==user.lbj)
                             {
@@ -1117,10 +1121,11 @@ namespace 摸鱼神器
                                 else
                                 {
                                     uselbj = false;
+                                    Console.Title = lastTitle;
                                     // The redraw is a new recursive ConsoleWriteLine call, so the
                                     // text is split into pages again and a further ForOk handler
-                                    // is added.
-                                    Program.ConsoleWriteLine(v, xh, tips, endReturn, guid, page);
+                                    // is added; its choice is this call's answer.
+                                    return Program.ConsoleWriteLine(v, xh, tips, endReturn, guid, page);
                                 }
                                 break;
                             }

@@ -34,14 +34,16 @@ namespace 摸鱼神器.Tests
                 var request = context.Request;
                 var response = context.Response;
                 byte[] body;
+                // A path ending in "bare" gets a reply whose content-type names no charset.
+                var type = request.Url.AbsolutePath.EndsWith("bare") ? "text/plain" : "text/plain; charset=utf-8";
                 if (request.Url.AbsolutePath == "/gbk")
                 {
                     response.ContentType = "text/html";
                     body = Encoding.GetEncoding("gbk").GetBytes("<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=gbk\" /></head><body>摸鱼神器</body></html>");
                 }
-                else if (request.Url.AbsolutePath == "/gzip")
+                else if (request.Url.AbsolutePath.StartsWith("/gzip"))
                 {
-                    response.ContentType = "text/plain; charset=utf-8";
+                    response.ContentType = type;
                     var packed = new MemoryStream();
                     using (var gzip = new GZipStream(packed, CompressionMode.Compress))
                     {
@@ -52,7 +54,7 @@ namespace 摸鱼神器.Tests
                 }
                 else
                 {
-                    response.ContentType = "text/plain; charset=utf-8";
+                    response.ContentType = type;
                     body = Encoding.UTF8.GetBytes(request.ContentType.Split(';')[0] + " " + new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd());
                 }
                 response.OutputStream.Write(body, 0, body.Length);
@@ -66,6 +68,7 @@ namespace 摸鱼神器.Tests
             var http = new HttpMoudel();
             Assert.Contains("<body>摸鱼神器</body>", http.GetString(root + "gbk"));
             Assert.Equal("压缩的正文", http.GetString(root + "gzip"));
+            Assert.Equal("压缩的正文", http.GetString(root + "gzipbare"));
         }
 
         [Fact]
@@ -74,6 +77,8 @@ namespace 摸鱼神器.Tests
             var http = new HttpMoudel();
             Assert.Equal("application/x-www-form-urlencoded a=1&b=%E4%B8%AD", http.PostString(root + "echo", "a=1&b=中", Encoding.UTF8));
             Assert.Equal("application/json {\"a\":1}", http.PostString(root + "echo", "{\"a\":1}", Encoding.UTF8));
+            Assert.Equal("application/x-www-form-urlencoded a=1", http.PostString(root + "echobare", "a=1", Encoding.UTF8));
+            Assert.Equal("压缩的正文", http.PostString(root + "gzipbare", "a=1", Encoding.UTF8));
         }
 
         public void Dispose()

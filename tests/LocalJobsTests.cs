@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -78,12 +79,26 @@ namespace 摸鱼神器.Tests
                 screen.Answer(menu, "1");
                 screen.WaitFor("小说列表为空~");
             }
-            var config = "{\"histories\":[{\"guid\":\"1\",\"local\":true,\"page\":3,\"uri\":\"" + book + "\",\"name\":\"摸鱼测试书.txt\",\"author\":\"本地文件\",\"maxPage\":4}]}";
+            // The second entry was saved at page 9 in a shorter window; here the book has 4 pages.
+            Func<string, int, string> entry = (name, page) => "{\"guid\":\"" + name + "\",\"local\":true,\"page\":" + page + ",\"uri\":\"" + book + "\",\"name\":\"" + name + "\",\"author\":\"本地文件\"}";
+            var config = "{\"histories\":[" + entry("摸鱼测试书.txt", 3) + "," + entry("旧窗口的书", 9) + "]}";
             using (var screen = new Screen(config))
             {
                 screen.Answer(menu, "1");
                 screen.Answer("q. 摸鱼测试书.txt(本地文件)", "q");
                 Assert.Contains("第 55 行", screen.WaitFor("翻页(3/"));
+                screen.Key("Home");
+                screen.Answer(menu, "1");
+                screen.Answer("w. 旧窗口的书(本地文件)", "w");
+                Assert.Contains("第 100 行", screen.WaitFor("翻页(4/4)"));
+            }
+            // A 70-row window has room for 67 lines, but there are 62 option keys.
+            var many = Enumerable.Range(1, 65).Select(i => "{\"guid\":\"" + i + "\",\"local\":true,\"name\":\"书" + i + "\",\"author\":\"本地文件\"}");
+            using (var screen = new Screen("{\"histories\":[" + string.Join(",", many) + "]}", rows: 70))
+            {
+                screen.Answer(menu, "1");
+                Assert.Contains("Q. 书62(本地文件)", screen.Answer("翻页(1/", "Right"));
+                Assert.Contains("e. 书65(本地文件)", screen.WaitFor("翻页(2/2)"));
             }
         }
 
@@ -104,6 +119,14 @@ namespace 摸鱼神器.Tests
                 screen.Answer("翻页(2/", "F12");
                 Assert.DoesNotContain("第 28 行", screen.WaitFor("成功清除", 30));
                 screen.Key("F12");
+                Assert.Contains("第 28 行", screen.WaitFor("翻页(2/"));
+                // Brought back on the shelf list, a letter still opens the book.
+                screen.Key("Home");
+                screen.Answer(menu, "1");
+                screen.Answer("q. 摸鱼测试书.txt(本地文件)", "F12");
+                screen.WaitFor("成功清除", 30);
+                screen.Key("F12");
+                screen.Answer("q. 摸鱼测试书.txt(本地文件)", "q");
                 Assert.Contains("第 28 行", screen.WaitFor("翻页(2/"));
             }
         }

@@ -10,7 +10,7 @@ using Xunit;
 namespace 摸鱼神器.Tests
 {
     /// <summary>
-    /// The built program, run from a temporary copy of its folder in a tmux window of 100x30,
+    /// The built program, run from a temporary copy of its folder in a tmux window of 100x30 (or more rows),
     /// read and typed at as a user does.
     /// </summary>
     public class Screen : IDisposable
@@ -19,7 +19,7 @@ namespace 摸鱼神器.Tests
         public readonly string dir;
         readonly string name;
 
-        public Screen(string config = null, bool staleMoyu = false)
+        public Screen(string config = null, bool staleMoyu = false, int rows = 30)
         {
             name = "moyu" + Process.GetCurrentProcess().Id + "_" + Interlocked.Increment(ref count);
             dir = Path.Combine(Path.GetTempPath(), name) + "/";
@@ -28,7 +28,7 @@ namespace 摸鱼神器.Tests
             File.Copy(exe, dir + "摸鱼神器.exe");
             if (config != null) File.WriteAllText(dir + "userConfig.json", config);
             if (staleMoyu) File.WriteAllText(dir + "moyu.exe", "旧的副本");
-            Tmux("new-session -d -s " + name + " -x 100 -y 30 \"cd " + dir + " && LANG=C.UTF-8 DISPLAY=:99 MONO_THREADS_SUSPEND=preemptive mono 摸鱼神器.exe; echo 程序已退出; sleep 600\"");
+            Tmux("new-session -d -s " + name + " -x 100 -y " + rows + " \"cd " + dir + " && LANG=C.UTF-8 DISPLAY=:99 MONO_THREADS_SUSPEND=preemptive mono 摸鱼神器.exe; echo 程序已退出; sleep 600\"");
         }
 
         public string exe => dir + "摸鱼神器.exe";
