@@ -1093,8 +1093,8 @@ namespace 摸鱼神器
                             // The boss key is compared by ConsoleKey name, the same form Setlbj
                             // stores. Pressed once, it saves the title and shows a fake cleanup
                             // screen. Pressed again, it clears uselbj, puts the title back and
-                            // redraws the same text at the same page. While uselbj is set, Home and the arrow keys are
-                            // ignored.
+                            // redraws the same text at the same page. While uselbj is set, Home
+                            // and the arrow keys are ignored.
                             if (key.ToString()==user.lbj)
                             {
                                 if (!uselbj)
