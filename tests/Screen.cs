@@ -10,8 +10,8 @@ using Xunit;
 namespace 摸鱼神器.Tests
 {
     /// <summary>
-    /// The built program, run from a temporary copy of its folder in a tmux window of 100x30 (or more rows),
-    /// read and typed at as a user does.
+    /// The built program, run from a temporary copy of its folder in a tmux window of 100x30
+    /// (or more rows), read and typed at as a user does.
     /// </summary>
     public class Screen : IDisposable
     {
