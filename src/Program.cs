@@ -949,7 +949,7 @@ namespace 摸鱼神器
                     {
                         windowWidth -= 5;
                         options.Add(new KeyValuePair<string, string>(args[xhIndex - 1].ToString(), tmpItem));
-                        NewMethod(newv, "  " + args[xhIndex - 1] + ". " + tmpItem, windowWidth);
+                        AddWrappedLines(newv, "  " + args[xhIndex - 1] + ". " + tmpItem, windowWidth);
                         // Option letters restart at args[0] on each page. For example, with a
                         // 30-row window, sub = 3 gives 27 lines per page, so the 28th entry gets
                         // "q" again. The same key therefore appears once per page, and the key
@@ -961,7 +961,7 @@ namespace 摸鱼神器
                     }
                     else
                     {
-                        NewMethod(newv, item, windowWidth);
+                        AddWrappedLines(newv, item, windowWidth);
                     }
                     #endregion
 
@@ -1167,7 +1167,7 @@ namespace 摸鱼神器
             return null;
         }
 
-        private static void NewMethod(List<string> newv, string item, int windowWidth)
+        private static void AddWrappedLines(List<string> newv, string item, int windowWidth)
         {
             if (getStrLength(item) > windowWidth)
             {
