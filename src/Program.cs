@@ -908,7 +908,7 @@ namespace 摸鱼神器
             return Program.ConsoleWriteLine(v, xh, tips,endReturn,guid, page);
         }
 
-        public static event EventHandler ForOk;
+        public static event EventHandler PageReady;
         /// <summary>
         /// 控制台text输出代替Console.writeLine()
         /// </summary>
@@ -933,7 +933,7 @@ namespace 摸鱼神器
             var options = new List<KeyValuePair<string, string>>();
 
             // Splitting into pages runs on a background thread. Each page of maxHeight - sub lines
-            // is handed out through ForOk as soon as it fills, so the first page can be shown
+            // is handed out through PageReady as soon as it fills, so the first page can be shown
             // before a long file is fully split.
             Thread thread = new Thread(() =>
             {
@@ -969,7 +969,7 @@ namespace 摸鱼神器
                     {
                         if (newv.Count >= maxHeight - sub)
                         {
-                            ForOk(newv.GetRange(0, maxHeight - sub), null);
+                            PageReady(newv.GetRange(0, maxHeight - sub), null);
                             newv.RemoveRange(0, maxHeight - sub);
                         }
                         else
@@ -982,21 +982,21 @@ namespace 摸鱼神器
                 {
                     if (newv.Count >= maxHeight - sub)
                     {
-                        ForOk(newv.GetRange(0, maxHeight + sub), null);
+                        PageReady(newv.GetRange(0, maxHeight + sub), null);
                         newv.RemoveRange(0, maxHeight + sub);
                     }
                     else
                     {
-                        ForOk(newv.ToList(), null);
+                        PageReady(newv.ToList(), null);
                         newv.Clear();
                         break;
                     }
                 }
             });
             strs = new List<List<string>>();
-            // ForOk is a static event that every listing's paging thread raises, so this handler,
-            // in place before the thread starts, keeps only the pages of its own thread.
-            ForOk += (x, y) =>
+            // PageReady is a static event that every listing's paging thread raises, so this
+            // handler, in place before the thread starts, keeps only the pages of its own thread.
+            PageReady += (x, y) =>
               {
                   if (Thread.CurrentThread != thread) return;
                   lock (strs)
@@ -1123,8 +1123,8 @@ namespace 摸鱼神器
                                     uselbj = false;
                                     Console.Title = lastTitle;
                                     // The redraw is a new recursive ConsoleWriteLine call, so the
-                                    // text is split into pages again and a further ForOk handler
-                                    // is added; its choice is this call's answer.
+                                    // text is split into pages again and a further PageReady
+                                    // handler is added; its choice is this call's answer.
                                     return Program.ConsoleWriteLine(v, xh, tips, endReturn, guid, page);
                                 }
                                 break;
