@@ -19,7 +19,7 @@ namespace 摸鱼神器
         public string encoding { get; set; }//搜索请求的编码方式，例如GB2312和UTF-8，剩余的两个暂时没遇到过，不做赘述
         public string chapterTitle { get; set; }//匹配章节的章节名正则
         public string chapterLeftUriRegex { get; set; }//匹配章节的上一章链接正则
-        public string chapterMuluUrilRegex { get; set; }//匹配章节的目录链接正则
+        public string chapterMuluUriRegex { get; set; }//匹配章节的目录链接正则
         public string chapterRightUriRegex { get; set; }//匹配章节的下一章链接正则
         public string queryField { get; set; }//匹配搜索的字段，例如（“<li><a href=\"(.*?)/\">(.*?)<\\/a><span>(.*?)<\\/span><em>(.*?)<\\/em><\\/li>”,”uri,name,author,chapter”）
         public string bookRegex { get; set; }//匹配书本的字段，例如（“<div class=\"btnlinks\">[\\s\\S]*<a href=\"(.*?)read\" class=\"read\">开始阅读<\\/a>”,”uri

@@ -85,8 +85,8 @@ namespace 摸鱼神器
 
             #endregion
 
-            books = new List<BookSource>();
-            books.AddRange(new List<BookSource>
+            bookSources = new List<BookSource>();
+            bookSources.AddRange(new List<BookSource>
             {
                 new BookSource
                 {
@@ -108,7 +108,7 @@ namespace 摸鱼神器
                     },
                     chapterTitle="<h1>(.*?)</h1>",
                     chapterLeftUriRegex="<li><a href=\"([^\"]+)\">上一章</a></li>",
-                    chapterMuluUrilRegex="<li><a href=\"([^\"]+)\">返回目录</a></li>" ,
+                    chapterMuluUriRegex="<li><a href=\"([^\"]+)\">返回目录</a></li>" ,
                     chapterRightUriRegex="<li><a href=\"([^\"]+)\">下一章</a></li>"
                 },
                 new BookSource
@@ -129,14 +129,14 @@ namespace 摸鱼神器
                     },
                     chapterTitle="<h1>(.*?)</h1>",
                     chapterLeftUriRegex="<a href=\"([^\"]+)\"[^>]+>上一章</a>",
-                    chapterMuluUrilRegex="<a href=\"([^\"]+)\"[^>]+>章节列表</a>" ,
+                    chapterMuluUriRegex="<a href=\"([^\"]+)\"[^>]+>章节列表</a>" ,
                     chapterRightUriRegex="<a href=\"([^\"]+)\"[^>]+>下一章</a>"
                 }
             });
             Menu();
         }
 
-        public static List<BookSource> books { get; set; }
+        public static List<BookSource> bookSources { get; set; }
         /// <summary>
         /// 书架列表
         /// </summary>
@@ -178,20 +178,20 @@ namespace 摸鱼神器
                     {
                         uri = item.uri,
                         author = item.author,
-                        bookSource = books[item.sourceIndex],
+                        bookSource = bookSources[item.sourceIndex],
                         name = item.name,
                     };
                     try
                     {
                         Console.Title = "摸鱼神器 - " + item.name + "(" + item.author + ")";
-                        getNovel(books[item.sourceIndex], http, ref novel);
+                        getNovel(bookSources[item.sourceIndex], http, ref novel);
                         foreach (var history in user.histories)
                         {
                             // The latest chapter title is refreshed from the chapter list just
                             // fetched. It is saved the next time the config is written.
                             if (history.guid == item.guid) history.maxChapterTitle = novel.chapters.LastOrDefault().name;
                         }
-                        ReadNovelChapters(books[item.sourceIndex], http, novel, item.nowChapterUri, item.guid, 0);
+                        ReadNovelChapters(bookSources[item.sourceIndex], http, novel, item.nowChapterUri, item.guid, 0);
                     }
                     catch (Exception ex)
                     {
@@ -207,7 +207,7 @@ namespace 摸鱼神器
                             if (c.Key == ConsoleKey.Y)
                             {
                                 Console.WriteLine("正在重试...");
-                                ShowNovel(books[item.sourceIndex], http, novel, item.guid);
+                                ShowNovel(bookSources[item.sourceIndex], http, novel, item.guid);
                             }
                             else if (c.Key == ConsoleKey.C)
                             {
@@ -411,7 +411,7 @@ namespace 摸鱼神器
             string bookName = string.Empty;
             String result;
             List<Thread> threads;
-            List<(HttpMoudel, BookSource, Novel)> dics;
+            List<(HttpMoudel, BookSource, Novel)> hits;
             Stopwatch sw;
             string guid;
             while (true)
@@ -443,13 +443,13 @@ namespace 摸鱼神器
                     Console.WriteLine("搜索中...");
 
                     threads = new List<Thread>();
-                    dics = new List<(HttpMoudel, BookSource, Novel)>();
+                    hits = new List<(HttpMoudel, BookSource, Novel)>();
                     sw = new Stopwatch();
                     sw.Start();
                     // One thread per book source. Each writes its finished results into the shared
-                    // dics list. Any failure in a source is swallowed, so a source that is down
+                    // hits list. Any failure in a source is swallowed, so a source that is down
                     // just adds no results.
-                    foreach (var item in books)
+                    foreach (var item in bookSources)
                     {
                         Thread thread = new Thread(() =>
                         {
@@ -484,10 +484,10 @@ namespace 摸鱼神器
                                 while (ts.Where(x => x.IsAlive).Count() > 0) { }
                                 Console.WriteLine();
                                 Console.WriteLine("书源:" + item.name + "搜索完毕,耗时:" + sw.ElapsedMilliseconds + "ms");
-                                lock (dics)
+                                lock (hits)
                                 for (int i = 0; i < novels.Count; i++)
                                 {
-                                    dics.Add((http, item, novels[i]));
+                                    hits.Add((http, item, novels[i]));
                                 }
                             }
                             catch (HttpRequestException)
@@ -508,7 +508,7 @@ namespace 摸鱼神器
                     // any result came back.
                     while (threads.Where(x => x.IsAlive).Count() > 0) { }
                     sw.Stop();
-                    if (dics.Count != 0)
+                    if (hits.Count != 0)
                     {
                         break;
                     }
@@ -521,12 +521,12 @@ namespace 摸鱼神器
                 }
             }
 
-            result = Program.ConsoleWriteLine(string.Join("\n", dics.Select(x => x.Item3.name + "(" + x.Item3.author + ") 书源:" + x.Item2.name).ToArray()), true, "\"←\"和\"→\"翻页(now/max),按下\"序号(注意大小写!)\"选择小说,\"Home\"返回主目录");
+            result = Program.ConsoleWriteLine(string.Join("\n", hits.Select(x => x.Item3.name + "(" + x.Item3.author + ") 书源:" + x.Item2.name).ToArray()), true, "\"←\"和\"→\"翻页(now/max),按下\"序号(注意大小写!)\"选择小说,\"Home\"返回主目录");
             // The picked line is matched back to its result by rebuilding the same display text.
             // Two results with the same name, author and source are not told apart, and the first
             // one wins.
-            if (dics.Where(x => result == x.Item3.name + "(" + x.Item3.author + ") 书源:" + x.Item2.name).Count() == 0) return;
-            var source = dics.Where(x => result == x.Item3.name + "(" + x.Item3.author + ") 书源:" + x.Item2.name).FirstOrDefault();
+            if (hits.Where(x => result == x.Item3.name + "(" + x.Item3.author + ") 书源:" + x.Item2.name).Count() == 0) return;
+            var source = hits.Where(x => result == x.Item3.name + "(" + x.Item3.author + ") 书源:" + x.Item2.name).FirstOrDefault();
             // The shelf id is the MD5 of the book uri. For a local file it is the MD5 of the file
             // path, so the same path always maps to the same entry.
             guid = StrToMD5(source.Item3.uri);
@@ -546,17 +546,17 @@ namespace 摸鱼神器
                         getNovel(item.bookSource, item.http, ref item.novel);
                         // The shelf entry starts at the first chapter in the list. Its latest
                         // title is the last chapter in the list.
-                        var lastChapter = item.novel.chapters.FirstOrDefault();
+                        var firstChapter = item.novel.chapters.FirstOrDefault();
                         user.histories.Add(new HistoryMoudel
                         {
                             author = item.novel.author,
                             guid = guid,
                             maxPage = int.MaxValue,
                             page = 0,
-                            nowChapterUri = lastChapter.uri,
-                            nowChapterTitle = lastChapter.name,
+                            nowChapterUri = firstChapter.uri,
+                            nowChapterTitle = firstChapter.name,
                             maxChapterTitle = item.novel.chapters.LastOrDefault().name,
-                            sourceIndex = books.IndexOf(item.bookSource),
+                            sourceIndex = bookSources.IndexOf(item.bookSource),
                             local = false,
                             uri = item.novel.uri,
                             name = item.novel.name,
@@ -694,7 +694,7 @@ namespace 摸鱼神器
                             nowChapterTitle = title,
                             nowChapterUri = url,
                             maxChapterTitle = n.chapters.LastOrDefault().name,
-                            sourceIndex = books.IndexOf(source),
+                            sourceIndex = bookSources.IndexOf(source),
                             local = false,
                             uri = n.uri,
                             name = n.name,
@@ -715,7 +715,7 @@ namespace 摸鱼神器
                     SaveConfig();
                 }
                 string leftUrl = Regex.Match(allHtml, source.chapterLeftUriRegex).Groups[1].Value;
-                string muluUrl = Regex.Match(allHtml, source.chapterMuluUrilRegex).Groups[1].Value;
+                string muluUrl = Regex.Match(allHtml, source.chapterMuluUriRegex).Groups[1].Value;
                 string rightUrl = Regex.Match(allHtml, source.chapterRightUriRegex).Groups[1].Value;
                 // The link patterns yield site-relative paths, so the host is added here before
                 // comparing against the previous and next links, which get the same prefix.
