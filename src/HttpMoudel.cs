@@ -58,7 +58,7 @@ namespace 摸鱼神器
         /// <summary>
         /// Static, so it is shared by every instance.
         /// </summary>
-        private static System.Net.WebProxy _webProxy { get; set; }
+        private static WebProxy _webProxy { get; set; }
         public Task<HttpResponseMessage> Send(string uri, HttpContent content, HttpMethod httpMethod)
         {
             return this.Send(new HttpRequestMessage()
@@ -200,9 +200,8 @@ namespace 摸鱼神器
         }
         public string PostString(string uri, string param)
         {
-            Task<string> task;
             HttpResponseMessage httpResponseMessage;
-            task = PostStringAsync(uri, param, out httpResponseMessage);
+            var task = PostStringAsync(uri, param, out httpResponseMessage);
             task.Wait();
             return task.Result;
         }
@@ -214,12 +213,8 @@ namespace 摸鱼神器
         }
         public string PostString(string uri, string param, Encoding ec)
         {
-
-            String returnstr;
             HttpResponseMessage httpResponseMessage;
-            returnstr = PostString(uri, param, ec, out httpResponseMessage);
-
-            return returnstr;
+            return PostString(uri, param, ec, out httpResponseMessage);
         }
     }
 }

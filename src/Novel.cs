@@ -23,6 +23,6 @@ namespace 摸鱼神器
         /// </summary>
         public BookSource bookSource { get; set; }
 
-        public List<摸鱼神器.Chapter> chapters { get; set; }
+        public List<Chapter> chapters { get; set; }
     }
 }

@@ -153,8 +153,7 @@ namespace 摸鱼神器
             }
             else
             {
-                string select = null;
-                select = Program.ConsoleWriteLine(string.Join("\n", user.histories.Select(x => x.name + "(" + x.author + ")  " + (x.local ? string.Empty : "当前读到:" + x.nowChapterTitle + " 最新章:" + x.maxChapterTitle))) , true, "按\"←\"和\"→\"翻页(now/max),按下\"序号(注意大小写!)\"选择小说,按\"Home\"返回主目录");
+                string select = Program.ConsoleWriteLine(string.Join("\n", user.histories.Select(x => x.name + "(" + x.author + ")  " + (x.local ? string.Empty : "当前读到:" + x.nowChapterTitle + " 最新章:" + x.maxChapterTitle))) , true, "按\"←\"和\"→\"翻页(now/max),按下\"序号(注意大小写!)\"选择小说,按\"Home\"返回主目录");
                 if (select == null) return;
                 // The chosen line is mapped back to the shelf entry by rebuilding the same display
                 // text. An entry whose text equals an earlier one resolves to the earlier one.
@@ -657,13 +656,12 @@ namespace 摸鱼神器
         {
             try
             {
-                string allHtml = string.Empty;
                 // Newlines are swapped for a marker before matching, because the content and title
                 // patterns use "." and would not cross line breaks. The marker is turned back into
                 // "\n" after the replaces, and allHtml keeps the marked copy for the title and
                 // link patterns.
                 string html = http.GetString(source.chapterUriAddHost + url).Replace("\n", "$$$$$$$$$$");
-                allHtml = html.Clone().ToString();
+                string allHtml = html;
                 html = Regex.Match(html, source.chapterContentRegex).Groups[1].Value;
                 foreach (var item in source.chapterContentReplaces)
                 {
@@ -939,7 +937,6 @@ namespace 摸鱼神器
             {
                 foreach (var item in v)
                 {
-                    var tmpItem = item;
                     #region 分页模式
                     int windowWidth = Console.WindowWidth;
                     // Five columns are kept free at the right edge, and five more in numbered
@@ -948,8 +945,8 @@ namespace 摸鱼神器
                     if (xh)
                     {
                         windowWidth -= 5;
-                        options.Add(new KeyValuePair<string, string>(args[xhIndex - 1].ToString(), tmpItem));
-                        AddWrappedLines(newv, "  " + args[xhIndex - 1] + ". " + tmpItem, windowWidth);
+                        options.Add(new KeyValuePair<string, string>(args[xhIndex - 1].ToString(), item));
+                        AddWrappedLines(newv, "  " + args[xhIndex - 1] + ". " + item, windowWidth);
                         // Option letters restart at args[0] on each page. For example, with a
                         // 30-row window, sub = 3 gives 27 lines per page, so the 28th entry gets
                         // "q" again. The same key therefore appears once per page, and the key
@@ -1116,7 +1113,7 @@ namespace 摸鱼神器
                                         Console.WriteLine();
                                         Thread.Sleep(new Random().Next(500, 3000));
                                     }
-                                    Console.WriteLine("成功清除" + new Random().Next(20,50).ToString() + "个缓存文件,按任意键退出程序!");
+                                    Console.WriteLine("成功清除" + new Random().Next(20,50) + "个缓存文件,按任意键退出程序!");
                                 }
                                 else
                                 {
@@ -1136,8 +1133,8 @@ namespace 摸鱼神器
                                 // case, because the option letters use both cases and ConsoleKey
                                 // names carry no case.
                                 bool isCaps = (GetKeyState(20) & 0xffff) != 0;
-                                if (isCaps) keyStr = keyStr.ToString().ToUpper();
-                                else keyStr = keyStr.ToString().ToLower();
+                                if (isCaps) keyStr = keyStr.ToUpper();
+                                else keyStr = keyStr.ToLower();
                                 {
                                     // Digit keys come back as "D1" and "NumPad1". Both are cut
                                     // down to the bare digit so they match the digits in args. The
