@@ -1129,10 +1129,10 @@ namespace 摸鱼神器
                             else
                             {
                                 string keyStr = key.ToString();
-                                // Virtual key 20 is Caps Lock. Its state picks upper or lower
-                                // case, because the option letters use both cases and ConsoleKey
-                                // names carry no case.
-                                bool isCaps = (GetKeyState(20) & 0xffff) != 0;
+                                // The Caps Lock state picks upper or lower case, because the
+                                // option letters use both cases and ConsoleKey names carry no
+                                // case.
+                                bool isCaps = (GetKeyState((int)Keys.CapsLock) & 0xffff) != 0;
                                 if (isCaps) keyStr = keyStr.ToUpper();
                                 else keyStr = keyStr.ToLower();
                                 {
