@@ -93,7 +93,7 @@ namespace 摸鱼神器.Tests
                 Assert.Contains("第 100 行", screen.WaitFor("翻页(4/4)"));
             }
             // A 70-row window has room for 67 lines, but there are 62 option keys.
-            var many = Enumerable.Range(1, 65).Select(i => "{\"guid\":\"" + i + "\",\"local\":true,\"name\":\"书" + i + "\",\"author\":\"本地文件\"}");
+            var many = Enumerable.Range(1, 65).Select(i => entry("书" + i, 0));
             using (var screen = new Screen("{\"histories\":[" + string.Join(",", many) + "]}", rows: 70))
             {
                 screen.Answer(menu, "1");
